@@ -1,0 +1,49 @@
+using Core.Foundation;
+using Core.Lifecycle;
+using UnityEngine.EventSystems;
+
+namespace Game.Pointer
+{
+    /// <summary>
+    /// Switches the cursor to hover on enter and plays the click animation on a left press.
+    /// </summary>
+    public class PointerButtonTarget : ManagedBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
+    {
+        /// <summary>
+        /// Remembers whether the pointer is over this target, so that after a click the cursor goes
+        /// back to hover instead of normal.
+        /// </summary>
+        private bool isHover;
+    
+        public void OnPointerEnter(PointerEventData eventData)
+        {
+            isHover = true;
+            SingletonManaged<PointerController>.I.SetState(PointerState.Hover);
+        }
+
+        public void OnPointerExit(PointerEventData eventData)
+        {
+            isHover = false;
+            SingletonManaged<PointerController>.I.SetState(PointerState.Normal);
+        }
+        
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+
+            SingletonManaged<PointerController>.I.PlayClick(isHover
+                ? PointerState.Hover
+                : PointerState.Normal);
+        }
+        
+        /// <summary>
+        /// Resets the cursor when the target disappears under the pointer, because no exit event
+        /// comes then.
+        /// </summary>
+        private void OnDisable()
+        {
+            SingletonManaged<PointerController>.I.SetState(PointerState.Normal);
+        }
+    }
+}

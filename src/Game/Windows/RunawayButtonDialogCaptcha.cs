@@ -1,0 +1,67 @@
+using UnityEngine;
+
+namespace Game.Windows
+{
+	/// <summary>
+	/// Yes moves away each time the pointer enters it, up to ten times, then stays put and can be
+	/// clicked.
+	/// </summary>
+	public sealed class RunawayButtonDialogCaptcha : DialogBrowserCaptchaBase
+	{
+		private const int RequiredEscapes = 10;
+
+		private int escapeCount;
+
+		private bool active;
+
+		private bool pointerInsideYesButton;
+
+		protected override void ShowDialog()
+		{
+			escapeCount = 0;
+			active = true;
+			pointerInsideYesButton = false;
+			SetMessage("Вы уверены, что хотите удалить эту фотографию?");
+			ConfigureButtons("Да", CompleteCaptcha, "Нет", CancelCaptcha);
+		}
+
+		private void Update()
+		{
+			if (!active || escapeCount >= 10 || LeftButton == null)
+			{
+				return;
+			}
+			RectTransform rectTransform = LeftButton.transform as RectTransform;
+			if (!(rectTransform == null))
+			{
+				bool flag = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, Input.mousePosition);
+				// Counts only entry transitions, so keeping the pointer on the button does not use
+				// up escapes.
+				if (flag && !pointerInsideYesButton)
+				{
+					OnYesPointerEntered();
+				}
+				pointerInsideYesButton = flag;
+			}
+		}
+
+		protected override void OnHidden()
+		{
+			active = false;
+			pointerInsideYesButton = false;
+			base.OnHidden();
+		}
+
+		private void OnYesPointerEntered()
+		{
+			if (escapeCount < 10)
+			{
+				escapeCount++;
+				MoveButtonInsidePanel(LeftButton);
+				// Reset because the button has moved; the next frame checks the pointer against
+				// its new place.
+				pointerInsideYesButton = false;
+			}
+		}
+	}
+}
