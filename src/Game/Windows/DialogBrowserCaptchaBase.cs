@@ -1,5 +1,4 @@
 using System;
-using Lanteza.Migration.Compat;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -1,4 +1,3 @@
-using Lanteza.Migration.Compat;
 using UnityEngine;
 using UnityEngine.UI;
 
