@@ -7,9 +7,10 @@ using UnityEngine;
 namespace Pixelplacement.TweenSystem
 {
     /// <summary>
-    /// A running tween. After its delay it calls the start callback, then eases from its start value
-    /// to its end value over its duration, sets the end value exactly and calls the complete
-    /// callback once. It stops when its target is destroyed.
+    /// A running tween. Each tween phase it advances by the frame's time (the frame it was made in
+    /// included). After its delay it calls the start callback, then eases from its start value to
+    /// its end value over its duration, sets the end value exactly and calls the complete callback
+    /// once. It stops when its target is destroyed.
     /// </summary>
     public abstract class TweenBase
     {
@@ -18,7 +19,6 @@ namespace Pixelplacement.TweenSystem
         private const float Epsilon = 1e-4f;
 
         private float elapsed;
-        private bool ticked;
         private bool started;
         private bool forward = true;
 
@@ -61,13 +61,7 @@ namespace Pixelplacement.TweenSystem
                 return false;
             }
 
-            // A tween made during a frame starts counting on the next one.
-            if (ticked)
-            {
-                elapsed += ObeyTimescale ? Time.deltaTime : Time.unscaledDeltaTime;
-            }
-
-            ticked = true;
+            elapsed += ObeyTimescale ? Time.deltaTime : Time.unscaledDeltaTime;
 
             // A small tolerance keeps a sum of frame times (0.02 s each) from missing a round time.
             if (elapsed + Epsilon < Delay)

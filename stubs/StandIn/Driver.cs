@@ -19,7 +19,7 @@ namespace StandIn
             Player.Run(seconds);
         }
 
-        /// <summary>Moves onto the target's centre, then presses and releases the left button, a frame after each step.</summary>
+        /// <summary>Moves onto the target (<see cref="Finder.PointOn"/>), then presses and releases the left button, a frame after each step.</summary>
         public static void Click(string target)
         {
             Hover(target);
@@ -29,10 +29,10 @@ namespace StandIn
             Player.Frame();
         }
 
-        /// <summary>Moves the mouse onto the target's centre and runs a frame.</summary>
+        /// <summary>Moves the mouse onto the target (<see cref="Finder.PointOn"/>) and runs a frame.</summary>
         public static void Hover(string target)
         {
-            Mouse.MoveTo(Finder.Centre(Finder.Find(target)));
+            Mouse.MoveTo(Finder.PointOn(Finder.Find(target)));
             Player.Frame();
         }
 
@@ -42,7 +42,7 @@ namespace StandIn
         /// </summary>
         public static void Drag(string target, float dx, float dy)
         {
-            var start = Finder.Centre(Finder.Find(target));
+            var start = Finder.PointOn(Finder.Find(target));
             Mouse.MoveTo(start);
             Player.Frame();
             Mouse.Press();

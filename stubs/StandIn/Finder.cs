@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace StandIn
@@ -65,8 +66,13 @@ namespace StandIn
             return matches[index - 1];
         }
 
-        /// <summary>The centre of the object's visible part in screen pixels.</summary>
-        public static Vector2 Centre(GameObject go)
+        /// <summary>
+        /// Where a player would point at the object: the point nearest the centre of its visible
+        /// part (centre first, then a 7 x 7 grid) where the raycast's front-most hit is the object,
+        /// one of its children or one of its parents; the centre when no point is (the object is
+        /// covered, so the press goes to what covers it). Throws when the object is not visible.
+        /// </summary>
+        public static Vector2 PointOn(GameObject go)
         {
             Rect? visible = null;
 
@@ -85,7 +91,53 @@ namespace StandIn
                 throw new InvalidOperationException($"'{go.name}' is not visible");
             }
 
-            return visible.Value.center;
+            var area = visible.Value;
+            var system = EventSystem.current;
+
+            if (system == null)
+            {
+                return area.center;
+            }
+
+            var points = new List<Vector2> { area.center };
+
+            for (int i = 1; i < 8; i++)
+            {
+                for (int j = 1; j < 8; j++)
+                {
+                    points.Add(new Vector2(area.xMin + area.width * i / 8f, area.yMin + area.height * j / 8f));
+                }
+            }
+
+            points.Sort((a, b) => (a - area.center).sqrMagnitude.CompareTo((b - area.center).sqrMagnitude));
+            var data = new PointerEventData(system);
+            var hits = new List<RaycastResult>();
+
+            foreach (var point in points)
+            {
+                data.position = point;
+                system.RaycastAll(data, hits);
+
+                if (hits.Count > 0 && (Under(hits[0].gameObject, go) || Under(go, hits[0].gameObject)))
+                {
+                    return point;
+                }
+            }
+
+            return area.center;
+        }
+
+        private static bool Under(GameObject child, GameObject parent)
+        {
+            for (var t = child.transform; t != null; t = t.parent)
+            {
+                if (t == parent.transform)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static bool Matches(GameObject go, string wanted, HashSet<GameObject> labels)

@@ -13,7 +13,7 @@ namespace StandIn
     /// The visible screen as text, in hierarchy (drawing) order, one line per visible element,
     /// indented two spaces per printed element above it:
     /// a text as shown (rich-text tags stripped, "~text~" when struck through, one line per line);
-    /// a button "[Label]" or "[Label] (disabled)" (label: its first text, else its picture's or its own name);
+    /// a button "[Label]" or "[Label] (disabled)" (label: its first text, else its picture's name, else its own);
     /// a toggle "[x] Label" or "[ ] Label"; an input field "Name &lt;text&gt;", with "|" after the
     /// text while it has the keyboard focus; a slider "Name value/max"; an image or raw image
     /// "{sprite or texture name}" when it has a named one. Last, for the whole screen, "cursor: name".

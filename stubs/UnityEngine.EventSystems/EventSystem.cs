@@ -30,7 +30,7 @@ namespace UnityEngine.EventSystems
             systems.RemoveAll(s => ReferenceEquals(s, this));
         }
 
-        /// <summary>Selects the object (null clears the selection); selectables hear of it.</summary>
+        /// <summary>Selects the object (null clears the selection); the selectable left hears of it.</summary>
         internal static void Select(GameObject selection)
         {
             if (ReferenceEquals(selection, selected))
@@ -44,11 +44,6 @@ namespace UnityEngine.EventSystems
             if (old != null)
             {
                 Safe(() => old.GetComponent<Selectable>()?.OnDeselected());
-            }
-
-            if (selection != null)
-            {
-                Safe(() => selection.GetComponent<Selectable>()?.OnSelected());
             }
         }
 

@@ -61,10 +61,6 @@ namespace UnityEngine.UI
             }
         }
 
-        internal virtual void OnSelected()
-        {
-        }
-
         internal virtual void OnDeselected()
         {
         }

@@ -109,12 +109,12 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, true);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, true);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, false);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Cloner.Clone(original, parent, worldPositionStays, false);
+            (T)Cloner.Clone(original, parent, worldPositionStays);
     }
 
     /// <summary>
@@ -127,19 +127,11 @@ namespace UnityEngine
 
         private static readonly object Skip = new object();
 
-        public static Object Clone(Object original, Transform parent, bool worldPositionStays, bool asRoot)
+        public static Object Clone(Object original, Transform parent, bool worldPositionStays)
         {
             if (original is null || original.IsDestroyed)
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
-            }
-
-            if (original is ScriptableObject asset)
-            {
-                var copyAsset = (ScriptableObject)Activator.CreateInstance(asset.GetType(), true);
-                CopyFields(asset, copyAsset, new Dictionary<Object, Object>());
-                copyAsset.name = asset.name + "(Clone)";
-                return copyAsset;
             }
 
             var sourceObject = original as GameObject ?? (original as Component)?.gameObject;
@@ -169,27 +161,14 @@ namespace UnityEngine
             var sourceTransform = sourceObject.transform;
             var copyTransform = copy.transform;
 
-            if (asRoot || parent is null)
-            {
-                Engine.AddRoot(copy);
+            var worldPosition = sourceTransform.position;
+            var worldScale = sourceTransform.lossyScale;
+            copyTransform.Attach(parent, -1);
 
-                if (asRoot)
-                {
-                    copyTransform.position = sourceTransform.position;
-                    copyTransform.localScale = sourceTransform.lossyScale;
-                }
-            }
-            else
+            if (worldPositionStays)
             {
-                var worldPosition = sourceTransform.position;
-                var worldScale = sourceTransform.lossyScale;
-                copyTransform.Attach(parent, -1);
-
-                if (worldPositionStays)
-                {
-                    copyTransform.position = worldPosition;
-                    copyTransform.localScale = Transform.Divide(worldScale, parent.lossyScale);
-                }
+                copyTransform.position = worldPosition;
+                copyTransform.localScale = parent is null ? worldScale : Transform.Divide(worldScale, parent.lossyScale);
             }
 
             Engine.Sync(copy);
@@ -269,7 +248,7 @@ namespace UnityEngine
         }
 
         private static bool IsEngineBase(Type t) =>
-            t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject);
+            t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour);
 
         private static object CopyValue(object value, Dictionary<Object, Object> map)
         {

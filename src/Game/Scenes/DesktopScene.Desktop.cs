@@ -143,7 +143,7 @@ namespace Game.Scenes
 
         /// <summary>
         /// The mission list in the top right corner, over the windows but never catching the
-        /// pointer: the suspicion slider and a view per mission.
+        /// pointer: the suspicion slider and a view per mission. Hidden until the first mission.
         /// </summary>
         private static void BuildMissionList(Transform parent, MissionController controller)
         {
@@ -189,6 +189,7 @@ namespace Game.Scenes
                 missions.Add(mission);
             }
 
+            root.SetActive(false);
             Set(controller, "missionsRoot", root);
             Set(controller, "suspicionSlider", slider);
             Set(controller, "missions", missions);

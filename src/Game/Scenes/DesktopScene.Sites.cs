@@ -58,7 +58,7 @@ namespace Game.Scenes
         /// </summary>
         private static readonly (string Name, string Text, (string Name, string Label)[] Links)[] DeanonPages =
         {
-            ("HomePage", "Deanon — здесь знают, кто что постил.", new[] { ("PostOneLink", "Пост #1"), ("PostTwoLink", "Пост #2"), ("PostThreeLink", "Пост #3") }),
+            ("HomePage", "Deanon — здесь знают, кто что постил.", new[] { ("PostOneLink", "Пост 1"), ("PostTwoLink", "Пост 2"), ("PostThreeLink", "Пост 3") }),
             ("ProfilePage", "Профиль: аноним_404. Постов: 0.", new[] { ("PublishButton", "Опубликовать пост") }),
             ("ChatPage", "Чат: «Кто-нибудь видел мем с морковкой?»", new (string, string)[0]),
             ("PostPage", "Пост из ленты Deanon:", new (string, string)[0]),
@@ -69,9 +69,9 @@ namespace Game.Scenes
         /// </summary>
         private static readonly (string Name, string Text)[] DeanonPosts =
         {
-            ("PostOneBlock", "Пост #1: список тех, кто лайкал морковку."),
-            ("PostTwoBlock", "Пост #2: огуречники среди нас."),
-            ("PostThreeBlock", "Пост #3: капустный заговор раскрыт."),
+            ("PostOneBlock", "Пост 1: список тех, кто лайкал морковку."),
+            ("PostTwoBlock", "Пост 2: огуречники среди нас."),
+            ("PostThreeBlock", "Пост 3: капустный заговор раскрыт."),
         };
 
         #endregion

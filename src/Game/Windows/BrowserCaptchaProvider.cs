@@ -71,11 +71,17 @@ namespace Game.Windows {
 
         #region Private_Methodes
 
+        /// <summary>
+        /// The first prefab matching a non-blank id.
+        /// </summary>
         private BrowserCaptcha Find(string captchaId) {
             if (string.IsNullOrWhiteSpace(captchaId)) return null;
             return captchas.Find(captcha => captcha != null && captcha.MatchesCaptchaId(captchaId));
         }
 
+        /// <summary>
+        /// Shows the prefab through the host and remembers the tab it was shown for.
+        /// </summary>
         private bool Show(BrowserTab tab, BrowserCaptchaHost host, BrowserCaptcha prefab, Action onSolved, Action onCancelled) {
             if (host == null || prefab == null) return false;
             if (!host.Show(prefab, onSolved, onCancelled)) return false;

@@ -31,6 +31,9 @@ namespace Game.Windows {
         /// </summary>
         [SerializeField] private TMP_InputField addressInput;
 
+        /// <summary>
+        /// History and reload buttons of the active tab.
+        /// </summary>
         [SerializeField] private Button backButton;
         [SerializeField] private Button forwardButton;
         [SerializeField] private Button refreshButton;
@@ -51,17 +54,34 @@ namespace Game.Windows {
         /// </summary>
         [SerializeField] private GameObject homePagePrefab;
 
+        /// <summary>
+        /// Shows captchas over the page view, with the prefabs of the provider.
+        /// </summary>
         [SerializeField] private BrowserCaptchaHost captchaHost;
         [SerializeField] private BrowserCaptchaProvider captchaProvider;
 
+        /// <summary>
+        /// The browser service; set when the window starts.
+        /// </summary>
         private BrowserService service;
+
+        /// <summary>
+        /// The shown page instance.
+        /// </summary>
         private GameObject pageObject;
+
+        /// <summary>
+        /// The shown tab buttons.
+        /// </summary>
         private readonly List<GameObject> tabViews = new List<GameObject>();
 
         #endregion
 
         #region Unity_Methodes
 
+        /// <summary>
+        /// Initializes the captcha host, wires the controls, subscribes to the service and draws.
+        /// </summary>
         protected override void Ready() {
             base.Ready();
             captchaHost.Initialize(pageView);
@@ -87,6 +107,9 @@ namespace Game.Windows {
             if (service != null) RedrawPage();
         }
 
+        /// <summary>
+        /// Removes the service handlers.
+        /// </summary>
         private void OnDestroy() {
             if (service == null) return;
             service.OnTabsChanged -= RedrawTabs;
@@ -98,6 +121,9 @@ namespace Game.Windows {
 
         #region Private_Methodes
 
+        /// <summary>
+        /// Redraws the tab strip and the page.
+        /// </summary>
         private void RedrawAll() {
             RedrawTabs();
             RedrawPage();
