@@ -115,6 +115,9 @@ namespace TMPro
 
         private bool focused;
 
+        /// <summary>The next typed text replaces the whole text.</summary>
+        private bool selectAll;
+
         public TMP_Text textComponent
         {
             get => m_TextComponent;
@@ -149,6 +152,7 @@ namespace TMPro
                 Select();
             }
 
+            selectAll |= !focused;
             focused = true;
         }
 
@@ -158,6 +162,7 @@ namespace TMPro
 
             if (eventData.button == PointerEventData.InputButton.Left && IsInteractable())
             {
+                selectAll |= !focused;
                 focused = true;
             }
         }
@@ -178,7 +183,12 @@ namespace TMPro
             }
         }
 
-        internal void Append(string input) => SetText(m_Text + input, true);
+        /// <summary>Typing replaces the whole text when the field was just focused (Unity's default select-all on focus).</summary>
+        internal void Append(string input)
+        {
+            SetText(selectAll ? input : m_Text + input, true);
+            selectAll = false;
+        }
 
         /// <summary>Enter: the field loses focus (a listener may focus it again) and submits its text.</summary>
         internal void Submit()

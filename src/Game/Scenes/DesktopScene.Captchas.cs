@@ -78,7 +78,7 @@ namespace Game.Scenes
         private BrowserCaptcha BuildTrafficLightsCaptcha()
         {
             var captcha = GridCaptcha<TrafficLightsBrowserCaptcha>("traffic", 300f,
-                ("CaptchaTitle", "Security check"), ("CaptchaQuestion", "Выберите все квадраты со светофором"), ("CaptchaError", ""),
+                ("CaptchaTitle", "Security check"), ("CaptchaQuestion", "Отметьте квадраты, где есть светофор"), ("CaptchaError", ""),
                 ("NextButton", "Next"), ("ResetButton", "Reset"), ("CaptchaCancelButton", "Cancel"));
 
             Set(captcha, "cellTemplate", Cells(captcha, 16, true));
@@ -176,6 +176,7 @@ namespace Game.Scenes
             Place(Label("Text", inline.transform, "Вы уверены, что хотите удалить эту фотографию? Если да, нажмите:").gameObject,
                 new Vector2(0.5f, 1f), Vector2.zero, new Vector2(420f, 28f));
             Place(MakeButton("InlineYesButton", inline.transform, "да").gameObject, new Vector2(0.5f, 0f), Vector2.zero, new Vector2(60f, 28f));
+            inline.transform.SetSiblingIndex(2);
             inline.SetActive(false);
             return captcha;
         }
@@ -213,6 +214,7 @@ namespace Game.Scenes
             var captcha = Captcha<T>(id, 170f, 260f, column);
             var grid = Node("ImageGrid", captcha.transform, typeof(GridLayoutGroup));
             Place(grid, Center, new Vector2(-150f, 0f), new Vector2(gridSize, gridSize));
+            grid.transform.SetSiblingIndex(0);
             grid.GetComponent<GridLayoutGroup>().spacing = new Vector2(4f, 4f);
             return captcha;
         }
