@@ -48,5 +48,18 @@ namespace Tests
             Driver.Click(reply);
             Driver.Wait(3f);
         }
+
+        /// <summary>
+        /// Plays mom's exchange, opens the browser from its shortcut and follows a link of its
+        /// home page (YLink, InstaLink, DeanonLink).
+        /// </summary>
+        protected static void OpenSite(string link)
+        {
+            PlayMomExchange();
+            Driver.Click("Browser");
+            Driver.Wait(0.5f);
+            Driver.Click(link);
+            Driver.Wait(0.1f);
+        }
     }
 }

@@ -24,10 +24,12 @@ namespace StandIn
         /// text of a control's label (the first text under a Button, Toggle or input field; that
         /// label text is then not matched again by itself).
         /// Text matches are exact (case-sensitive) after trimming and stripping rich-text tags.
-        /// "target#N" takes the N-th match. Throws when there is none.
+        /// "target#N" takes the N-th match. Throws when there is none. Layout is brought up to date
+        /// first, so objects placed or removed this frame are where the screen shows them.
         /// </summary>
         public static GameObject Find(string target)
         {
+            Canvas.ForceUpdateCanvases();
             var wanted = (target ?? string.Empty).Trim();
             var index = 1;
             var numbered = Numbered.Match(wanted);

@@ -214,7 +214,6 @@ namespace Game.Scenes
             var captcha = Captcha<T>(id, 170f, 260f, column);
             var grid = Node("ImageGrid", captcha.transform, typeof(GridLayoutGroup));
             Place(grid, Center, new Vector2(-150f, 0f), new Vector2(gridSize, gridSize));
-            grid.transform.SetSiblingIndex(0);
             grid.GetComponent<GridLayoutGroup>().spacing = new Vector2(4f, 4f);
             return captcha;
         }
