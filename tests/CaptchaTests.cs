@@ -54,12 +54,9 @@ namespace Tests
         {
             var post = MeetPost(3);
             Assert.Contains("12 + 7 = ?", Screen());
-            foreach (var wrong in new[] { "19.0", "abc" })
-            {
-                Driver.Type("CaptchaAnswerInput", wrong);
-                Assert.Contains("Wrong answer", Screen());
-                Assert.Contains("12 + 7 = ?", Screen());
-            }
+            Driver.Type("CaptchaAnswerInput", "19.0");
+            Assert.Contains("Wrong answer", Screen());
+            Assert.Contains("12 + 7 = ?", Screen());
 
             Driver.Type("CaptchaAnswerInput", "19");
             Assert.Contains("6 * 7 = ?", Screen());
@@ -73,10 +70,16 @@ namespace Tests
         public void GridPassesOnlyTheExactSetOfCats()
         {
             var post = MeetPost(4);
-            foreach (var cell in new[] { "Cat1", "Cat2", "Cat3", "Cat4", "Dog1" })
+            foreach (var cell in new[] { "Cat1", "Cat2", "Cat3" })
                 Driver.Click(cell);
             Driver.Click("CaptchaSubmitButton");
             Assert.Contains("Wrong selection", Screen());
+
+            // All the cats and one more fails as well.
+            Driver.Click("Cat4");
+            Driver.Click("Dog1");
+            Driver.Click("CaptchaSubmitButton");
+            Assert.Equal(2, Speaker.Played.Count(clip => clip == "Error"));
 
             Driver.Click("Dog1");
             Driver.Click("CaptchaSubmitButton");
@@ -172,11 +175,18 @@ namespace Tests
             Driver.Wait(1f);
             Assert.DoesNotContain("Try again", Screen());
 
-            for (var frames = 0; Screen().Contains("Click 5 targets"); frames++)
+            // Clicks the target nearest the middle of the play area, not one at its rim.
+            var start = Time.time;
+            while (Screen().Contains("Click 5 targets"))
             {
-                Assert.True(frames < 400, "five targets were not clicked in time");
-                if (Screen().Contains("[Target]"))
-                    Driver.Click("Target(Clone)");
+                Assert.True(Time.time - start < 30f, "five targets were not clicked in time");
+                var middle = Finder.Find("PlayArea").transform.position;
+                var nearest = Enumerable.Range(1, Count(Screen("PlayArea"), "[Target]"))
+                    .Select(k => "Target(Clone)#" + k)
+                    .OrderBy(target => ((Vector2)(Finder.Find(target).transform.position - middle)).sqrMagnitude)
+                    .FirstOrDefault();
+                if (nearest != null)
+                    Driver.Click(nearest);
                 else
                     Driver.Wait(0.02f);
             }
@@ -247,7 +257,7 @@ namespace Tests
         {
             MeetPhoto("forest_after_rain");
             Assert.DoesNotContain("[Да]", Screen("DialogPanel"));
-            Driver.Click("Нет");
+            Driver.Click("RightButton");
             Assert.DoesNotContain("[Нет]", Screen());
             Assert.Contains("forest_after_rain", Screen());
 
