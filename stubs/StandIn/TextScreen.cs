@@ -68,6 +68,13 @@ namespace StandIn
             return lines.ToString();
         }
 
+        /// <summary>" (turned N°)" for an object turned N degrees clockwise, else nothing.</summary>
+        private static string Turned(GameObject go)
+        {
+            var clockwise = (int)System.Math.Round(((-go.transform.localEulerAngles.z % 360f) + 360f) % 360f) % 360;
+            return clockwise == 0 ? string.Empty : " (turned " + clockwise + "°)";
+        }
+
         /// <summary>The lines of one object; false when its children are part of it and not shown.</summary>
         private static bool Describe(GameObject go, HashSet<GameObject> labels, out List<string> shown)
         {
@@ -100,7 +107,7 @@ namespace StandIn
 
             if (button != null)
             {
-                shown.Add("[" + LabelText(go, labels, Finder.Picture(go) ?? go.name) + "]" + Disabled(button));
+                shown.Add("[" + LabelText(go, labels, Finder.Picture(go) ?? go.name) + "]" + Turned(go) + Disabled(button));
                 return true;
             }
 
@@ -132,7 +139,7 @@ namespace StandIn
 
             if (picture != null)
             {
-                shown.Add("{" + picture + "}");
+                shown.Add("{" + picture + "}" + Turned(go));
             }
 
             return true;
