@@ -83,7 +83,7 @@ namespace Game.Scenes
         /// </summary>
         private void BuildSites()
         {
-            SceneObject("BrowserService").AddComponent<BrowserService>();
+            AddService<BrowserService>("BrowserService");
 
             var posts = new List<YSiteService.Post>();
 
@@ -100,7 +100,7 @@ namespace Game.Scenes
                 });
             }
 
-            Set(SceneObject("YSiteService").AddComponent<YSiteService>(), "Posts", posts);
+            Set(AddService<YSiteService>("YSiteService"), "Posts", posts);
 
             var photos = new List<InstaSiteService.Photo>();
 
@@ -116,13 +116,13 @@ namespace Game.Scenes
                 });
             }
 
-            Set(SceneObject("InstaSiteService").AddComponent<InstaSiteService>(), "photos", photos);
+            Set(AddService<InstaSiteService>("InstaSiteService"), "photos", photos);
 
             var sitePrefabs = new[] { BuildYSite(), BuildInstaSite(), BuildDeanonSite() };
 
             for (var i = 0; i < SiteList.Length; i++)
             {
-                var module = SceneObject(SiteList[i].Title + "SiteModule").AddComponent<BrowserSiteModule>();
+                var module = AddService<BrowserSiteModule>(SiteList[i].Title + "SiteModule");
                 Set(module, "host", SiteList[i].Host);
                 Set(module, "title", SiteList[i].Title);
                 Set(module, "sitePrefab", sitePrefabs[i]);
@@ -300,16 +300,6 @@ namespace Game.Scenes
             }
 
             return site;
-        }
-
-        /// <summary>
-        /// A plain object under the scene root.
-        /// </summary>
-        private GameObject SceneObject(string name)
-        {
-            var node = new GameObject(name);
-            node.transform.SetParent(sceneRoot, false);
-            return node;
         }
 
         /// <summary>
