@@ -122,8 +122,9 @@ public class AudioManager : SingletonManaged<AudioManager>
             return;
         }
 
-        // Asking for the music that is already playing does nothing and doesn't restart it.
-        if (musicSource.clip == sound.clip && musicSource.isPlaying)
+        // Asking for the music that is already playing does nothing and doesn't restart it,
+        // unless a running fade is about to stop or replace it.
+        if (musicSource.clip == sound.clip && musicSource.isPlaying && musicFadeCoroutine == null)
             return;
 
         // Stops a running fade so two coroutines never write the music volume at once.

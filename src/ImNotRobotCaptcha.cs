@@ -20,7 +20,7 @@ public class ImNotRobotCaptcha : BrowserCaptcha
     /// </summary>
     protected override void OnShown()
     {
-        if (submitButton is null)
+        if (submitButton == null)
             submitButton = FindComponent<Button>("CaptchaSubmitButton") ??
                            FindComponent<Button>("NextButton");
 

@@ -150,8 +150,9 @@ public sealed class SelectEntitiesCaptcha : global::Game.Windows.BrowserCaptcha
         if (selectedItems.Length != order.Count) return;
 
         // Every shown cell must match its answer exactly. A correct picture left unmarked fails
-        // the check just as a wrong picture that is marked does.
-        for (var i = 0; i < order.Count; i++)
+        // the check just as a wrong picture that is marked does; answers past the cells are
+        // hidden and left out.
+        for (var i = 0; i < Mathf.Min(order.Count, items?.Length ?? 0); i++)
         {
             var answer = answers[order[i]];
             if (selectedItems[i] != answer.IsCorrect)
@@ -385,8 +386,8 @@ public sealed class SelectEntitiesCaptcha : global::Game.Windows.BrowserCaptcha
 
     private bool HasPreparedItems()
     {
-        // This lookup runs only when the field holds no reference at all.
-        if (itemTemplate is null)
+        // This lookup runs when the field is empty, unassigned (fake-null) or destroyed.
+        if (itemTemplate == null)
         {
             itemTemplate = FindComponent<Button>(ItemTemplateName);
         }
@@ -397,13 +398,13 @@ public sealed class SelectEntitiesCaptcha : global::Game.Windows.BrowserCaptcha
 
     private void ResolveReferences()
     {
-        if (imageGrid is null) imageGrid = FindComponent<RectTransform>("ImageGrid");
-        if (itemTemplate is null) itemTemplate = FindComponent<Button>(ItemTemplateName);
-        if (headingText is null) headingText = FindComponent<TMP_Text>("HeadingText");
-        if (targetText is null) targetText = FindComponent<TMP_Text>("TargetText");
-        if (counterText is null) counterText = FindComponent<TMP_Text>("CaptchaProgress");
-        if (nextButton is null) nextButton = FindComponent<Button>("NextButton");
-        if (resetButton is null) resetButton = FindComponent<Button>("ResetButton");
+        if (imageGrid == null) imageGrid = FindComponent<RectTransform>("ImageGrid");
+        if (itemTemplate == null) itemTemplate = FindComponent<Button>(ItemTemplateName);
+        if (headingText == null) headingText = FindComponent<TMP_Text>("HeadingText");
+        if (targetText == null) targetText = FindComponent<TMP_Text>("TargetText");
+        if (counterText == null) counterText = FindComponent<TMP_Text>("CaptchaProgress");
+        if (nextButton == null) nextButton = FindComponent<Button>("NextButton");
+        if (resetButton == null) resetButton = FindComponent<Button>("ResetButton");
     }
 
     private RectTransform ResolveImageGrid()

@@ -14,9 +14,11 @@ public class WindowSkin : MonoBehaviour
     [SerializeField] private Image backgroundContent;
     [SerializeField] private Image titleBar;
     [SerializeField] private TMP_Text title;
+    private void Awake() => ApplySkin();
+
     /// <summary>
-    /// Not called anywhere in this class. The outline colour is used for both the Outline effect
-    /// and every image in imagesOutline.
+    /// Called on Awake. The outline colour is used for both the Outline effect and every image in
+    /// imagesOutline.
     /// </summary>
     private void ApplySkin()
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Game.Windows;
 using StandIn;
@@ -170,7 +171,25 @@ namespace Tests
         {
             MeetPhoto("pumpkin_halloween");
             Assert.Contains("Click 5 targets", Screen());
-            Driver.Wait(7.5f);
+
+            // Each of the round's ten targets crosses the play area from one edge to the far one.
+            var area = (RectTransform)Finder.Find("PlayArea").transform;
+            var spawned = new HashSet<Transform>();
+            var inside = new HashSet<Transform>();
+            for (var frame = 0; frame < 375; frame++)
+            {
+                Driver.Wait(0.02f);
+                for (var i = 0; i < area.childCount; i++)
+                {
+                    var target = area.GetChild(i);
+                    spawned.Add(target);
+                    if (area.rect.Contains(target.localPosition))
+                        inside.Add(target);
+                }
+            }
+
+            Assert.Equal(10, spawned.Count);
+            Assert.Equal(spawned, inside);
             Assert.Contains("Try again", Screen());
             Driver.Wait(1f);
             Assert.DoesNotContain("Try again", Screen());

@@ -229,6 +229,14 @@ namespace Tests
             Driver.Wait(3f);
             Assert.Equal(1f, music.volume);
 
+            // Asking for the music again while it fades out keeps it playing.
+            AudioManager.I.StopMusic();
+            Driver.Wait(0.1f);
+            AudioManager.I.PlayMusic("MainMusic");
+            Driver.Wait(2f);
+            Assert.True(music.isPlaying);
+            Assert.Equal(1f, music.volume);
+
             AudioManager.I.SetMusicVolume(0.5f);
             Assert.Equal(-6.02f, MusicDecibels(), 2);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using Core.Foundation;
 using Game.Windows;
 using StandIn;
 using TMPro;
@@ -91,6 +92,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondSingletonIsGoneAtOnceWithoutInitAndTheFirstStays()
+        {
+            CountedSingleton.Inits = 0;
+            var first = new GameObject("First").AddComponent<CountedSingleton>();
+            var second = new GameObject("Second").AddComponent<CountedSingleton>();
+
+            Assert.True(second == null);
+            Assert.Same(first, CountedSingleton.I);
+            Assert.Equal(1, CountedSingleton.Inits);
+        }
+
+        [Fact]
         public void UiScopeFindsNodesByIdKeepsTheFirstAndRequireThrows()
         {
             var scope = new GameObject("Scope").AddComponent<UiScope>();
@@ -128,6 +141,13 @@ namespace Tests
             text.text = "Кофе — это не еда, и суп тоже надо съесть сегодня";
             debug.ForceUpdate();
             Assert.Equal(120f, layout.preferredWidth);
+        }
+
+        private sealed class CountedSingleton : SingletonManaged<CountedSingleton>
+        {
+            public static int Inits;
+
+            protected override void Init() => Inits++;
         }
 
         private static MessengerService.ChatMessageVariant Reply(string id) =>

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Object: identity, destroyed-equals-null, Instantiate, Destroy, FindObjectsByType.
+// Stand-in for Unity's UnityEngine.Object: identity, destroyed-equals-null, Instantiate, Destroy, DestroyImmediate, FindObjectsByType.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,6 +76,15 @@ namespace UnityEngine
             }
 
             Engine.QueueDestroy(obj, t);
+        }
+
+        /// <summary>Destroys the object now: it compares equal to null on return.</summary>
+        public static void DestroyImmediate(Object obj)
+        {
+            if (obj is not null)
+            {
+                Engine.DestroyNow(obj);
+            }
         }
 
         /// <summary>There is one scene only: the object simply stays.</summary>

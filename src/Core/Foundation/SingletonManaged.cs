@@ -40,11 +40,11 @@ namespace Core.Foundation
         /// </summary>
         protected sealed override void BeforeInit()
         {
-            // A second instance destroys its own GameObject and keeps the first one. Destroy takes
-            // effect later, so the null check in InitializeOnce stops Init.
+            // A second instance destroys its own GameObject at once and keeps the first one, so the
+            // null check in InitializeOnce stops Init.
             if (I != null && I != this)
             {
-                Destroy(gameObject);
+                DestroyImmediate(gameObject);
 
                 return;
             }

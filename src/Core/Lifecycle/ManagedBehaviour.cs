@@ -110,8 +110,8 @@ namespace Core.Lifecycle
             _initialized = true;
             BeforeInit();
 
-            // BeforeInit may destroy the object, as the singleton does for a duplicate. Unity then
-            // compares it equal to null, so Init is skipped.
+            // BeforeInit may destroy the object at once, as the singleton does for a duplicate.
+            // Unity then compares it equal to null, so Init is skipped.
             if (this == null)
             {
                 return;

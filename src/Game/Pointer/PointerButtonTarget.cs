@@ -43,6 +43,10 @@ namespace Game.Pointer
         /// </summary>
         private void OnDisable()
         {
+            if (!isHover)
+                return;
+
+            isHover = false;
             SingletonManaged<PointerController>.I.SetState(PointerState.Normal);
         }
     }

@@ -221,33 +221,33 @@ namespace Game.Windows
         }
 
         /// <summary>
-        /// Only fields left empty are filled, by finding children with fixed names. An "is null"
-        /// check does not catch Unity's fake-null for destroyed objects.
+        /// Only fields left empty are filled, by finding children with fixed names. The Unity null
+        /// check also counts an unassigned (fake-null) or destroyed reference as empty.
         /// </summary>
         private void ResolveReferences()
         {
-            if (root is null)
+            if (root == null)
                 root = gameObject;
 
-            if (titleText is null)
+            if (titleText == null)
                 titleText = FindComponent<TMP_Text>("CaptchaTitle");
 
-            if (questionText is null)
+            if (questionText == null)
                 questionText = FindComponent<TMP_Text>("CaptchaQuestion");
 
-            if (progressText is null)
+            if (progressText == null)
                 progressText = FindComponent<TMP_Text>("CaptchaProgress");
 
-            if (errorText is null)
+            if (errorText == null)
                 errorText = FindComponent<TMP_Text>("CaptchaError");
 
-            if (answerInput is null)
+            if (answerInput == null)
                 answerInput = FindComponent<TMP_InputField>("CaptchaAnswerInput");
 
-            if (submitButton is null)
+            if (submitButton == null)
                 submitButton = FindComponent<Button>("CaptchaSubmitButton");
 
-            if (cancelButton is null)
+            if (cancelButton == null)
                 cancelButton = FindComponent<Button>("CaptchaCancelButton");
         }
 

@@ -35,7 +35,7 @@ namespace Game.Windows
 
         protected override void OnShown()
         {
-            if (playArea is null)
+            if (playArea == null)
             {
                 // Falls back to this object's rect, which CanShow already required to exist.
                 playArea = transform as RectTransform;
@@ -117,10 +117,11 @@ namespace Game.Windows
 
             // A multiplier above 1 puts the point past the edge, so the target enters from
             // off-screen; with a 240 wide area, 120 * 1.15 = 138.
-            var startPosition = RandomEdgePosition(1.15f);
-            // The negative multiplier mirrors an edge point to the far side, so the path crosses
-            // the area.
-            var endPosition = RandomEdgePosition(-1.15f);
+            var edge = Random.Range(0, 4);
+            var startPosition = RandomEdgePosition(edge, 1.15f);
+            // The same edge with the negative multiplier mirrors it to the far side, so the path
+            // crosses the area.
+            var endPosition = RandomEdgePosition(edge, -1.15f);
             targetRect.anchoredPosition = startPosition;
 
             var targetObject = button.gameObject;
@@ -219,7 +220,7 @@ namespace Game.Windows
             activeTargets.Clear();
         }
 
-        private Vector2 RandomEdgePosition(float multiplier)
+        private Vector2 RandomEdgePosition(int edge, float multiplier)
         {
             // Without a play area a 240x160 rect is assumed, giving half sizes 120 and 80.
             var rect = playArea != null ? playArea.rect : new Rect(0f, 0f, 240f, 160f);
@@ -227,7 +228,6 @@ namespace Game.Windows
             // rect.
             var halfWidth = Mathf.Max(1f, rect.width * 0.5f);
             var halfHeight = Mathf.Max(1f, rect.height * 0.5f);
-            var edge = Random.Range(0, 4);
 
             return edge switch
             {

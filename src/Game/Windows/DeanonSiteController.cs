@@ -231,52 +231,52 @@ namespace Game.Windows
         /// </summary>
         private void ResolveReferences()
         {
-            if (homePage is null)
+            if (homePage == null)
             {
                 homePage = FindObject("HomePage");
             }
 
-            if (profilePage is null)
+            if (profilePage == null)
             {
                 profilePage = FindObject("ProfilePage");
             }
 
-            if (chatPage is null)
+            if (chatPage == null)
             {
                 chatPage = FindObject("ChatPage");
             }
 
-            if (postPage is null)
+            if (postPage == null)
             {
                 postPage = FindObject("PostPage");
             }
 
-            if (postOneBlock is null)
+            if (postOneBlock == null)
             {
                 postOneBlock = FindObject("PostOneBlock");
             }
 
-            if (postTwoBlock is null)
+            if (postTwoBlock == null)
             {
                 postTwoBlock = FindObject("PostTwoBlock");
             }
 
-            if (postThreeBlock is null)
+            if (postThreeBlock == null)
             {
                 postThreeBlock = FindObject("PostThreeBlock");
             }
 
-            if (publishedPostBlock is null)
+            if (publishedPostBlock == null)
             {
                 publishedPostBlock = FindObject("PublishedPostBlock");
             }
 
-            if (captchaOverlay is null)
+            if (captchaOverlay == null)
             {
                 captchaOverlay = FindObject("CaptchaOverlay");
             }
 
-            if (captchaErrorBlock is null)
+            if (captchaErrorBlock == null)
             {
                 captchaErrorBlock = FindObject("CaptchaErrorBlock");
             }

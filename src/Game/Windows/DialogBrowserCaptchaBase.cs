@@ -144,19 +144,20 @@ namespace Game.Windows
             // range.
             if (maxX < minX)
             {
-                minX = -halfWidth;
-                maxX = halfWidth;
+                minX = parentRect.center.x - halfWidth;
+                maxX = parentRect.center.x + halfWidth;
             }
             if (maxY < minY)
             {
-                minY = -halfHeight;
-                maxY = halfHeight;
+                minY = parentRect.center.y - halfHeight;
+                maxY = parentRect.center.y + halfHeight;
             }
 
-            // worldPositionStays is false so the button keeps its local layout values and
-            // anchoredPosition is measured in the new parent's space.
+            // worldPositionStays is false so the button keeps its local layout values; the
+            // localPosition is set in the new parent's pivot space, the space of its rect, whatever
+            // the button's anchors.
             rect.SetParent(targetParent, false);
-            rect.anchoredPosition = new Vector2(
+            rect.localPosition = new Vector2(
                 UnityEngine.Random.Range(minX, maxX),
                 UnityEngine.Random.Range(minY, maxY));
         }
@@ -182,30 +183,30 @@ namespace Game.Windows
                 return;
             initialized = true;
 
-            // "is null" checks only for a truly unassigned field, not Unity's destroyed-object
-            // equality, so only empty inspector slots are filled by name lookup.
-            if (panelRect is null)
+            // Unity's null check also counts an unassigned (fake-null) or destroyed reference, so
+            // every empty inspector slot is filled by name lookup.
+            if (panelRect == null)
                 panelRect = FindDialogTransform("DialogPanel");
-            if (dialogTitleText is null)
+            if (dialogTitleText == null)
                 dialogTitleText = FindComponent<TMP_Text>("DialogTitle");
-            if (dialogTitleLegacyText is null)
+            if (dialogTitleLegacyText == null)
                 dialogTitleLegacyText = FindComponent<Text>("DialogTitle");
-            if (dialogMessageText is null)
+            if (dialogMessageText == null)
                 dialogMessageText = FindComponent<TMP_Text>("DialogMessage");
-            if (dialogMessageLegacyText is null)
+            if (dialogMessageLegacyText == null)
                 dialogMessageLegacyText = FindComponent<Text>("DialogMessage");
-            if (leftButton is null)
+            if (leftButton == null)
                 leftButton = FindComponent<Button>("LeftButton");
-            if (rightButton is null)
+            if (rightButton == null)
                 rightButton = FindComponent<Button>("RightButton");
-            if (movementBounds is null)
+            if (movementBounds == null)
                 movementBounds = FindDialogTransform("MovementBounds");
 
             if (leftButton != null)
             {
-                if (leftButtonLabelText is null)
+                if (leftButtonLabelText == null)
                     leftButtonLabelText = FindChildComponent<TMP_Text>(leftButton.transform, "Label");
-                if (leftButtonLabelLegacyText is null)
+                if (leftButtonLabelLegacyText == null)
                     leftButtonLabelLegacyText = FindChildComponent<Text>(leftButton.transform, "Label");
                 // Captured after lookup and before any move, so the stored layout is the prefab's
                 // original placement.
@@ -214,9 +215,9 @@ namespace Game.Windows
 
             if (rightButton != null)
             {
-                if (rightButtonLabelText is null)
+                if (rightButtonLabelText == null)
                     rightButtonLabelText = FindChildComponent<TMP_Text>(rightButton.transform, "Label");
-                if (rightButtonLabelLegacyText is null)
+                if (rightButtonLabelLegacyText == null)
                     rightButtonLabelLegacyText = FindChildComponent<Text>(rightButton.transform, "Label");
                 rightDefaultState = ButtonState.Capture(rightButton);
             }

@@ -34,7 +34,7 @@ namespace Game.Windows
         {
             // Selection is reset on every show so earlier picks never carry over.
             selectedCells = new bool[cells.Length];
-            if (submitButton is null)
+            if (submitButton == null)
                 submitButton = FindComponent<Button>("CaptchaSubmitButton");
             WireControls();
             RefreshCells();

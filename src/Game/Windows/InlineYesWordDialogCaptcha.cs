@@ -48,9 +48,9 @@ namespace Game.Windows
 
         private void ResolveInlineReferences()
         {
-            if (inlineMessageRoot is null)
+            if (inlineMessageRoot == null)
                 inlineMessageRoot = FindDialogComponent<RectTransform>("InlineMessage")?.gameObject;
-            if (inlineYesButton is null)
+            if (inlineYesButton == null)
                 inlineYesButton = FindDialogComponent<Button>("InlineYesButton");
         }
     }

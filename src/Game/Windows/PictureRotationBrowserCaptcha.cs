@@ -151,31 +151,31 @@ namespace Game.Windows
 
 		private void ResolveReferences()
 		{
-			if (imageGrid is null)
+			if (imageGrid == null)
 			{
 				imageGrid = this.FindComponent<RectTransform>("ImageGrid");
 			}
-			if (cellTemplate is null)
+			if (cellTemplate == null)
 			{
 				cellTemplate = this.FindComponent<Button>("Template[Cell]");
 			}
-			if (headingText is null)
+			if (headingText == null)
 			{
 				headingText = this.FindComponent<TMP_Text>("HeadingText");
 			}
-			if (targetText is null)
+			if (targetText == null)
 			{
 				targetText = this.FindComponent<TMP_Text>("TargetText");
 			}
-			if (counterText is null)
+			if (counterText == null)
 			{
 				counterText = this.FindComponent<TMP_Text>("CaptchaProgress");
 			}
-			if (nextButton is null)
+			if (nextButton == null)
 			{
 				nextButton = this.FindComponent<Button>("NextButton");
 			}
-			if (resetButton is null)
+			if (resetButton == null)
 			{
 				resetButton = this.FindComponent<Button>("ResetButton");
 			}

@@ -41,7 +41,10 @@ namespace Game.Windows
 				{
 					OnYesPointerEntered();
 				}
-				pointerInsideYesButton = flag;
+				else
+				{
+					pointerInsideYesButton = flag;
+				}
 			}
 		}
 
