@@ -152,7 +152,8 @@ public sealed class SelectEntitiesCaptcha : global::Game.Windows.BrowserCaptcha
         // Every shown cell must match its answer exactly. A correct picture left unmarked fails
         // the check just as a wrong picture that is marked does; answers past the cells are
         // hidden and left out.
-        for (var i = 0; i < Mathf.Min(order.Count, items?.Length ?? 0); i++)
+        var count = Mathf.Min(order.Count, items?.Length ?? 0);
+        for (var i = 0; i < count; i++)
         {
             var answer = answers[order[i]];
             if (selectedItems[i] != answer.IsCorrect)
