@@ -44,7 +44,7 @@ namespace Game.Windows
 		private string wrongSelectionMessage = "Картинка еще не собрана";
 
 		[SerializeField]
-		private int[] acceptedRotationMasks = new int[36];
+		private int[] acceptedRotationMasks = new int[CellCount];
 
 		[SerializeField]
 		private float rotationDuration = 0.22f;
@@ -79,11 +79,11 @@ namespace Game.Windows
 		[SerializeField]
 		private Button resetButton;
 
-		private readonly int[] rotationSteps = new int[36];
+		private readonly int[] rotationSteps = new int[CellCount];
 
-		private readonly float[] visualAngles = new float[36];
+		private readonly float[] visualAngles = new float[CellCount];
 
-		private readonly float[] targetAngles = new float[36];
+		private readonly float[] targetAngles = new float[CellCount];
 
 		private readonly List<Button> preparedCells = new List<Button>();
 
@@ -101,9 +101,9 @@ namespace Game.Windows
 		{
 			get
 			{
-				if (!(captchaTexture != null))
+				if (captchaTexture == null)
 				{
-					if (!(captchaSprite != null))
+					if (captchaSprite == null)
 					{
 						return null;
 					}
@@ -117,7 +117,7 @@ namespace Game.Windows
 		/// Shown only with a texture, a grid and at least 36 cell buttons, since the arrays below
 		/// assume 36 cells.
 		/// </summary>
-		protected override bool CanShow => SourceTexture != null && ResolveImageGrid() != null && GetGridCells().Count() >= 36;
+		protected override bool CanShow => SourceTexture != null && ResolveImageGrid() != null && GetGridCells().Count() >= CellCount;
 
 		private void OnValidate()
 		{
@@ -196,14 +196,14 @@ namespace Game.Windows
 			for (int i = 0; i < list.Count; i++)
 			{
 				Button button = list[i];
-				if (!(button == null))
+				if (button != null)
 				{
 					// Cells past the 36th are hidden and left out, so extra children in the grid
 					// never join the puzzle.
-					button.gameObject.SetActive(i < 36);
+					button.gameObject.SetActive(i < CellCount);
 					button.transform.localScale = Vector3.one;
 					button.transform.localEulerAngles = Vector3.zero;
-					if (i < 36)
+					if (i < CellCount)
 					{
 						preparedCells.Add(button);
 					}
@@ -223,10 +223,10 @@ namespace Game.Windows
 		{
 			Texture sourceTexture = SourceTexture;
 			Rect sourceUvRect = GetSourceUvRect();
-			for (int i = 0; i < preparedCells.Count && i < 36; i++)
+			for (int i = 0; i < preparedCells.Count && i < CellCount; i++)
 			{
-				RawImage rawImage = ((i < cellImages.Length) ? cellImages[i] : null);
-				if (!(rawImage == null))
+				RawImage rawImage = i < cellImages.Length ? cellImages[i] : null;
+				if (rawImage != null)
 				{
 					rawImage.texture = sourceTexture;
 					rawImage.uvRect = GetCellUvRect(i, sourceUvRect);
@@ -238,30 +238,30 @@ namespace Game.Windows
 
 		private void ShuffleRotations()
 		{
-			bool flag = false;
-			for (int i = 0; i < 36; i++)
+			bool anyUnsolved = false;
+			for (int i = 0; i < CellCount; i++)
 			{
-				int num = UnityEngine.Random.Range(0, 4);
-				rotationSteps[i] = num;
-				visualAngles[i] = (float)num * 90f;
+				int step = UnityEngine.Random.Range(0, 4);
+				rotationSteps[i] = step;
+				visualAngles[i] = step * QuarterTurn;
 				targetAngles[i] = visualAngles[i];
 				SetCellAngle(i, visualAngles[i]);
 				// Records whether any tile came out unsolved; an all-solved shuffle would show a
 				// finished puzzle.
-				flag |= !IsCellSolved(i);
+				anyUnsolved |= !IsCellSolved(i);
 			}
-			if (flag)
+			if (anyUnsolved)
 			{
 				return;
 			}
 			// Fallback: turn the first tile that has an unsolved step to that step, so at least
 			// one tile needs rotating. If every tile accepts all four steps, nothing changes.
-			for (int j = 0; j < 36; j++)
+			for (int j = 0; j < CellCount; j++)
 			{
 				if (TryFindUnsolvedStep(j, out var step))
 				{
 					rotationSteps[j] = step;
-					visualAngles[j] = (float)step * 90f;
+					visualAngles[j] = step * QuarterTurn;
 					targetAngles[j] = visualAngles[j];
 					SetCellAngle(j, visualAngles[j]);
 					break;
@@ -271,7 +271,7 @@ namespace Game.Windows
 
 		private void RotateCell(int index)
 		{
-			if (index < 0 || index >= preparedCells.Count || index >= 36)
+			if (index < 0 || index >= preparedCells.Count || index >= CellCount)
 			{
 				return;
 			}
@@ -282,10 +282,10 @@ namespace Game.Windows
 			float from = visualAngles[index];
 			// Builds on the previous target, not the visual angle, so rapid clicks queue extra
 			// quarter turns instead of losing them.
-			float num = (targetAngles[index] = targetAngles[index] + 90f);
+			float to = targetAngles[index] += QuarterTurn;
 			// Only one tween per cell; the new one starts from the current visual angle.
 			StopRotationTween(index);
-			rotationTweens[index] = Tween.Value(from, num, delegate(float value)
+			rotationTweens[index] = Tween.Value(from, to, delegate(float value)
 			{
 				SetCellAngle(index, value);
 			}, rotationDuration, 0f, Tween.EaseOutBack, Tween.LoopType.None, null, delegate
@@ -296,7 +296,7 @@ namespace Game.Windows
 
 		private void OnRotationComplete(int index)
 		{
-			if (index >= 0 && index < 36)
+			if (index >= 0 && index < CellCount)
 			{
 				// Snaps to the exact target after the EaseOutBack overshoot.
 				visualAngles[index] = targetAngles[index];
@@ -362,7 +362,7 @@ namespace Game.Windows
 			{
 				for (int i = 0; i < preparedCells.Count && i < cellActions.Length; i++)
 				{
-					if (!(preparedCells[i] == null) && cellActions[i] != null)
+					if (preparedCells[i] != null && cellActions[i] != null)
 					{
 						preparedCells[i].onClick.RemoveListener(cellActions[i]);
 					}
@@ -399,7 +399,7 @@ namespace Game.Windows
 
 		private bool IsSolved()
 		{
-			for (int i = 0; i < 36; i++)
+			for (int i = 0; i < CellCount; i++)
 			{
 				if (!IsCellSolved(i))
 				{
@@ -411,11 +411,11 @@ namespace Game.Windows
 
 		private bool IsCellSolved(int index)
 		{
-			int num = GetAcceptedRotationMask(index);
+			int acceptedMask = GetAcceptedRotationMask(index);
 			// Bit n of the mask means step n (n quarter turns) is accepted; mask 1 accepts only
 			// step 0, mask 5 accepts steps 0 and 2.
-			int num2 = 1 << Mathf.Clamp(rotationSteps[index], 0, 3);
-			return (num & num2) != 0;
+			int stepBit = 1 << Mathf.Clamp(rotationSteps[index], 0, 3);
+			return (acceptedMask & stepBit) != 0;
 		}
 
 		private bool TryFindUnsolvedStep(int index, out int step)
@@ -445,10 +445,10 @@ namespace Game.Windows
 				return 1;
 			}
 			// Only the low four bits count; a value like 16 has none set and also falls back to 1.
-			int num = acceptedRotationMasks[index] & 0xF;
-			if (num != 0)
+			int lowBits = acceptedRotationMasks[index] & 0xF;
+			if (lowBits != 0)
 			{
-				return num;
+				return lowBits;
 			}
 			return 1;
 		}
@@ -457,9 +457,9 @@ namespace Game.Windows
 		{
 			// Keeps exactly one mask per cell and normalizes entries the same way
 			// GetAcceptedRotationMask reads them.
-			if (acceptedRotationMasks == null || acceptedRotationMasks.Length != 36)
+			if (acceptedRotationMasks == null || acceptedRotationMasks.Length != CellCount)
 			{
-				Array.Resize(ref acceptedRotationMasks, 36);
+				Array.Resize(ref acceptedRotationMasks, CellCount);
 			}
 			for (int i = 0; i < acceptedRotationMasks.Length; i++)
 			{
@@ -476,18 +476,18 @@ namespace Game.Windows
 
 		private void SetCellAngle(int index, float angle)
 		{
-			if (index >= 0 && index < preparedCells.Count && !(preparedCells[index] == null))
+			if (index >= 0 && index < preparedCells.Count && preparedCells[index] != null)
 			{
 				visualAngles[index] = angle;
 				// Negated so positive angles turn clockwise on screen.
-				preparedCells[index].transform.localEulerAngles = new Vector3(0f, 0f, 0f - angle);
+				preparedCells[index].transform.localEulerAngles = new Vector3(0f, 0f, -angle);
 			}
 		}
 
 		private void ShakeGrid()
 		{
 			RectTransform rectTransform = ResolveImageGrid();
-			if (!(rectTransform == null))
+			if (rectTransform != null)
 			{
 				// Stops a running shake so repeated wrong submits don't stack offsets; the shake
 				// ends by restoring the recorded start position.
@@ -537,8 +537,8 @@ namespace Game.Windows
 				return Enumerable.Empty<Button>();
 			}
 			return from button in rectTransform.GetComponentsInChildren<Button>(includeInactive: true)
-				where button != null && button != cellTemplate && button.transform.parent == rectTransform && button.name.StartsWith("Cell", StringComparison.OrdinalIgnoreCase)
-				orderby GetCellNameIndex(((UnityEngine.Object)button).name)
+				where button != null && button != cellTemplate && button.transform.parent == rectTransform && button.name.StartsWith(CellPrefix, StringComparison.OrdinalIgnoreCase)
+				orderby GetCellNameIndex(button.name)
 				select button;
 		}
 
@@ -551,21 +551,21 @@ namespace Game.Windows
 
 		private void ApplyGridLayout(RectTransform grid)
 		{
-			GridLayoutGroup component = grid.GetComponent<GridLayoutGroup>();
-			if (component == null)
+			GridLayoutGroup layout = grid.GetComponent<GridLayoutGroup>();
+			if (layout == null)
 			{
 				return;
 			}
 			Vector2 runtimeRectSize = GetRuntimeRectSize(grid);
 			// Space left after padding and the five gaps between six columns or rows.
-			float num = Mathf.Max(1f, runtimeRectSize.x - (float)component.padding.left - (float)component.padding.right - component.spacing.x * 5f);
-			float num2 = Mathf.Max(1f, runtimeRectSize.y - (float)component.padding.top - (float)component.padding.bottom - component.spacing.y * 5f);
+			float availableWidth = Mathf.Max(1f, runtimeRectSize.x - layout.padding.left - layout.padding.right - layout.spacing.x * 5f);
+			float availableHeight = Mathf.Max(1f, runtimeRectSize.y - layout.padding.top - layout.padding.bottom - layout.spacing.y * 5f);
 			// Square cells sized by the tighter axis, floored to whole units; for a 250 by 250
 			// grid with no padding or spacing, 41.
-			float num3 = Mathf.Floor(Mathf.Min(num / 6f, num2 / 6f));
-			component.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-			component.constraintCount = 6;
-			component.cellSize = new Vector2(num3, num3);
+			float cellSide = Mathf.Floor(Mathf.Min(availableWidth / Columns, availableHeight / Rows));
+			layout.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			layout.constraintCount = Columns;
+			layout.cellSize = new Vector2(cellSide, cellSide);
 		}
 
 		private Rect GetSourceUvRect()
@@ -578,20 +578,20 @@ namespace Game.Windows
 			}
 			Texture2D texture = captchaSprite.texture;
 			Rect textureRect = captchaSprite.textureRect;
-			return new Rect(textureRect.x / (float)texture.width, textureRect.y / (float)texture.height, textureRect.width / (float)texture.width, textureRect.height / (float)texture.height);
+			return new Rect(textureRect.x / texture.width, textureRect.y / texture.height, textureRect.width / texture.width, textureRect.height / texture.height);
 		}
 
 		private static Rect GetCellUvRect(int index, Rect sourceRect)
 		{
-			int num = index / 6;
-			int num2 = index % 6;
-			float width = sourceRect.width / 6f;
-			float height = sourceRect.height / 6f;
-			float x = sourceRect.x + (float)num2 * width;
+			int row = index / Columns;
+			int column = index % Columns;
+			float width = sourceRect.width / Columns;
+			float height = sourceRect.height / Rows;
+			float x = sourceRect.x + column * width;
 			// UV origin is bottom-left, so row 0 (the top row) maps to the top slice: row 0 starts
 			// at y + height - height/6.
-			float num3 = sourceRect.y + sourceRect.height - (float)(num + 1) * height;
-			return new Rect(x, num3, width, height);
+			float y = sourceRect.y + sourceRect.height - (row + 1) * height;
+			return new Rect(x, y, width, height);
 		}
 
 		private static Vector2 GetRuntimeRectSize(RectTransform rect)
@@ -614,11 +614,11 @@ namespace Game.Windows
 		private static int GetCellNameIndex(string name)
 		{
 			// Names with nothing after the prefix, or no digits there, sort last.
-			if (string.IsNullOrWhiteSpace(name) || name.Length <= "Cell".Length)
+			if (string.IsNullOrWhiteSpace(name) || name.Length <= CellPrefix.Length)
 			{
 				return int.MaxValue;
 			}
-			string s = new string(name.Skip("Cell".Length).TakeWhile(char.IsDigit).ToArray());
+			string s = new string(name.Skip(CellPrefix.Length).TakeWhile(char.IsDigit).ToArray());
 			if (!int.TryParse(s, out var result))
 			{
 				return int.MaxValue;

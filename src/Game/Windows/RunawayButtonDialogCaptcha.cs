@@ -27,23 +27,23 @@ namespace Game.Windows
 
 		private void Update()
 		{
-			if (!active || escapeCount >= 10 || LeftButton == null)
+			if (!active || escapeCount >= RequiredEscapes || LeftButton == null)
 			{
 				return;
 			}
 			RectTransform rectTransform = LeftButton.transform as RectTransform;
-			if (!(rectTransform == null))
+			if (rectTransform != null)
 			{
-				bool flag = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, Input.mousePosition);
+				bool pointerInside = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, Input.mousePosition);
 				// Counts only entry transitions, so keeping the pointer on the button does not use
 				// up escapes.
-				if (flag && !pointerInsideYesButton)
+				if (pointerInside && !pointerInsideYesButton)
 				{
 					OnYesPointerEntered();
 				}
 				else
 				{
-					pointerInsideYesButton = flag;
+					pointerInsideYesButton = pointerInside;
 				}
 			}
 		}
@@ -57,7 +57,7 @@ namespace Game.Windows
 
 		private void OnYesPointerEntered()
 		{
-			if (escapeCount < 10)
+			if (escapeCount < RequiredEscapes)
 			{
 				escapeCount++;
 				MoveButtonInsidePanel(LeftButton);

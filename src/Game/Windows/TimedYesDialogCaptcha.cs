@@ -29,9 +29,9 @@ namespace Game.Windows
 			// deactivated.
 			while (true)
 			{
-				yield return new WaitForSeconds(Random.Range(3f, 5f));
+				yield return new WaitForSeconds(Random.Range(MinDelay, MaxDelay));
 				SetButtonVisible(LeftButton, visible: true);
-				yield return new WaitForSeconds(0.5f);
+				yield return new WaitForSeconds(VisibleDuration);
 				SetButtonVisible(LeftButton, visible: false);
 			}
 		}
