@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Foundation;
 using Core.Lifecycle;
 using Game.Windows;
 using UnityEngine;
@@ -47,16 +46,16 @@ public class InstaSiteController : ManagedBehaviour, Game.Windows.IBrowserSiteCo
 
     protected override void Ready()
     {
-        SingletonManaged<InstaSiteService>.I.OnPhotoAdded += OnPhotoAdded;
-        SingletonManaged<InstaSiteService>.I.OnPhotoRemoved += OnPhotoRemoved;
+        InstaSiteService.I.OnPhotoAdded += OnPhotoAdded;
+        InstaSiteService.I.OnPhotoRemoved += OnPhotoRemoved;
     }
 
     private void OnDestroy()
     {
-        if (SingletonManaged<InstaSiteService>.I != null)
+        if (InstaSiteService.I != null)
         {
-            SingletonManaged<InstaSiteService>.I.OnPhotoAdded -= OnPhotoAdded;
-            SingletonManaged<InstaSiteService>.I.OnPhotoRemoved -= OnPhotoRemoved;
+            InstaSiteService.I.OnPhotoAdded -= OnPhotoAdded;
+            InstaSiteService.I.OnPhotoRemoved -= OnPhotoRemoved;
         }
     }
 
@@ -71,7 +70,7 @@ public class InstaSiteController : ManagedBehaviour, Game.Windows.IBrowserSiteCo
         if (!viewPhotos.TryGetValue(photo.Id, out Button btn))
             return;
 
-        SingletonManaged<AudioManager>.I.Play("Delete");
+        AudioManager.I.Play("Delete");
 
         Destroy(btn.gameObject);
         viewPhotos.Remove(photo.Id);
@@ -79,7 +78,7 @@ public class InstaSiteController : ManagedBehaviour, Game.Windows.IBrowserSiteCo
 
     private void AddPhotos()
     {
-        foreach (InstaSiteService.Photo photo in SingletonManaged<InstaSiteService>.I.Photos)
+        foreach (InstaSiteService.Photo photo in InstaSiteService.I.Photos)
             AddPhoto(photo);
     }
 
@@ -135,7 +134,7 @@ public class InstaSiteController : ManagedBehaviour, Game.Windows.IBrowserSiteCo
 
     private void RemovePhoto(InstaSiteService.Photo photo)
     {
-        SingletonManaged<InstaSiteService>.I.RemovePhoto(photo);
+        InstaSiteService.I.RemovePhoto(photo);
         // Deletions of photos without a CaptchaId also count toward the threshold.
         deletedPhotosSinceCaptcha++;
     }
@@ -190,7 +189,7 @@ public class InstaSiteController : ManagedBehaviour, Game.Windows.IBrowserSiteCo
         if (!context.Tab.State.TryGetValue(CaptchaPhotoKey, out string photoId))
             return;
 
-        InstaSiteService.Photo photo = SingletonManaged<InstaSiteService>.I.GetPhoto(photoId);
+        InstaSiteService.Photo photo = InstaSiteService.I.GetPhoto(photoId);
         if (photo == null)
         {
             ClearCaptchaState();
@@ -211,8 +210,8 @@ public class InstaSiteController : ManagedBehaviour, Game.Windows.IBrowserSiteCo
         ClearCaptchaState();
 
         // The photo may have been removed while the captcha was open, so it is checked first.
-        if (photo != null && SingletonManaged<InstaSiteService>.I.GetPhoto(photo.Id) != null)
-            SingletonManaged<InstaSiteService>.I.RemovePhoto(photo);
+        if (photo != null && InstaSiteService.I.GetPhoto(photo.Id) != null)
+            InstaSiteService.I.RemovePhoto(photo);
 
         deletedPhotosSinceCaptcha = 0;
         forceCaptchaOnNextRemove = false;

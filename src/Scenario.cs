@@ -24,11 +24,11 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
     /// </summary>
     protected override void Ready()
     {
-        if (Core.Foundation.SingletonManaged<YSiteService>.I != null)
-            Core.Foundation.SingletonManaged<YSiteService>.I.OnPostRemoved += OnYPostRemoved;
+        if (YSiteService.I != null)
+            YSiteService.I.OnPostRemoved += OnYPostRemoved;
 
-        if (Core.Foundation.SingletonManaged<InstaSiteService>.I != null)
-            Core.Foundation.SingletonManaged<InstaSiteService>.I.OnPhotoRemoved += OnInstaPhotoRemoved;
+        if (InstaSiteService.I != null)
+            InstaSiteService.I.OnPhotoRemoved += OnInstaPhotoRemoved;
 
         StartCoroutine(Scenario1());
         // Runs alongside Scenario1, so the bad ending can interrupt the chat sequence at any step;
@@ -42,11 +42,11 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
         // when this coroutine first polls.
         yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsSuspicionEnd);
 
-        Core.Foundation.SingletonManaged<AudioManager>.I.Play("End");
+        AudioManager.I.Play("End");
         // The 15 second wait lets the "End" sound play before input is locked and the ending
         // object is shown.
         yield return new WaitForSeconds(15f);
-        Core.Foundation.SingletonManaged<WindowSystem>.I.LockToWindow(WindowType.None);
+        WindowSystem.I.LockToWindow(WindowType.None);
         bedEnd.SetActive(true);
     }
 
@@ -56,14 +56,14 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        if (Core.Foundation.SingletonManaged<YSiteService>.I != null)
-            Core.Foundation.SingletonManaged<YSiteService>.I.OnPostRemoved -= OnYPostRemoved;
+        if (YSiteService.I != null)
+            YSiteService.I.OnPostRemoved -= OnYPostRemoved;
 
-        if (Core.Foundation.SingletonManaged<InstaSiteService>.I != null)
-            Core.Foundation.SingletonManaged<InstaSiteService>.I.OnPhotoRemoved -= OnInstaPhotoRemoved;
+        if (InstaSiteService.I != null)
+            InstaSiteService.I.OnPhotoRemoved -= OnInstaPhotoRemoved;
 
-        if (Core.Foundation.SingletonManaged<WindowSystem>.I != null)
-            Core.Foundation.SingletonManaged<WindowSystem>.I.UnlockWindows();
+        if (WindowSystem.I != null)
+            WindowSystem.I.UnlockWindows();
     }
 
     public IEnumerator Scenario1()
@@ -71,25 +71,25 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
         runWidows.SetActive(true);
         yield return new WaitForSeconds(6f);
         runWidows.SetActive(false);
-        Core.Foundation.SingletonManaged<AudioManager>.I.Play("RunWindows");
-        Core.Foundation.SingletonManaged<MessengerService>.I.TestData();
+        AudioManager.I.Play("RunWindows");
+        MessengerService.I.TestData();
 
         yield return new WaitForSeconds(3f);
         // Locks the player into the messenger; the lock stays until the mom exchange finishes at
         // the UnlockWindows call further down, or the early exit below.
-        Core.Foundation.SingletonManaged<WindowSystem>.I.LockToWindow(WindowType.Messenger);
+        WindowSystem.I.LockToWindow(WindowType.Messenger);
 
         // Waits for the focused window to actually be a MessengerWindow, because the later calls
         // need that instance rather than the window type.
-        yield return new WaitUntil(() => Core.Foundation.SingletonManaged<WindowSystem>.I.FocusWindow != null &&
-                                         Core.Foundation.SingletonManaged<WindowSystem>.I.FocusWindow is MessengerWindow);
+        yield return new WaitUntil(() => WindowSystem.I.FocusWindow != null &&
+                                         WindowSystem.I.FocusWindow is MessengerWindow);
 
-        var messenger = Core.Foundation.SingletonManaged<WindowSystem>.I.FocusWindow as MessengerWindow;
+        var messenger = WindowSystem.I.FocusWindow as MessengerWindow;
         // Chats are looked up by exact nickname; if the messenger or the chat is missing, the lock
         // is lifted and the scenario ends early instead of waiting forever.
         if (messenger == null || !TryFindChat("Мама", out var momChat))
         {
-            Core.Foundation.SingletonManaged<WindowSystem>.I.UnlockWindows();
+            WindowSystem.I.UnlockWindows();
             yield break;
         }
 
@@ -126,15 +126,15 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
 
         if (!string.IsNullOrEmpty(momAnswer))
         {
-            Core.Foundation.SingletonManaged<MessengerService>.I.ReceiveCompanionMessage(momChat, momAnswer);
+            MessengerService.I.ReceiveCompanionMessage(momChat, momAnswer);
             // Blocks until the reply is echoed through OnMessageSent, so unlocking and music start
             // only after mom's message is shown.
             yield return WaitForCompanionMessage(momChat, momAnswer);
         }
 
 
-        Core.Foundation.SingletonManaged<WindowSystem>.I.UnlockWindows();
-        Core.Foundation.SingletonManaged<AudioManager>.I.PlayMusic("MainMusic", true);
+        WindowSystem.I.UnlockWindows();
+        AudioManager.I.PlayMusic("MainMusic", true);
 
         // Without a "Макс" chat the scenario stops here, after windows were already unlocked.
         if (!TryFindChat("Макс", out var maxChat))
@@ -171,7 +171,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
         // what the controller and the removed items' MissionId use.
         Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.CreateMission("Carrot");
         yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsMissionCompleted("Carrot"));
-        Core.Foundation.SingletonManaged<AudioManager>.I.Play("CrossOut");
+        AudioManager.I.Play("CrossOut");
         messenger.ShowNotification("Макс");
         yield return AskAfterCompanionMessages(maxChat, "max_carrot_mission2",
             Replies(Reply("answer_id4", "Удалял оранжевую улику)))")),
@@ -228,7 +228,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
             "Ладно, я расскажу. Там сказали, что ты вонючка.");
 
         yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsMissionCompleted("Cucumber"));
-        Core.Foundation.SingletonManaged<AudioManager>.I.Play("CrossOut");
+        AudioManager.I.Play("CrossOut");
         messenger.ShowNotification("Макс");
         yield return AskAfterCompanionMessages(maxChat, "max_cabbage_origin",
             Replies(
@@ -251,7 +251,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
         Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.CreateMission("Cabbage");
 
         yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsMissionCompleted("Cabbage"));
-        Core.Foundation.SingletonManaged<AudioManager>.I.Play("CrossOut");
+        AudioManager.I.Play("CrossOut");
         messenger.ShowNotification("Макс");
         yield return AskAfterCompanionMessages(maxChat, "max_final_news",
             Replies(Reply("max_final_confused", "...?")),
@@ -269,11 +269,11 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
             Replies(Reply("max_final_won_question", "Мы победили..?")),
             "Да! Теперь мы свободны. Соцсети свободны. Запреты не работают и можно снова постить что хочешь!");
 
-        Core.Foundation.SingletonManaged<MessengerService>.I.ReceiveCompanionMessage(maxChat, "Мы победили, бро)");
+        MessengerService.I.ReceiveCompanionMessage(maxChat, "Мы победили, бро)");
         yield return WaitForCompanionMessage(maxChat, "Мы победили, бро)");
 
         // The final lock uses WindowType.None, the same value used by the bad ending.
-        Core.Foundation.SingletonManaged<WindowSystem>.I.LockToWindow(WindowType.None);
+        WindowSystem.I.LockToWindow(WindowType.None);
     }
 
     private IEnumerator AskPlayer(MessengerService.Chat chat, string stepId,
@@ -287,15 +287,15 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
         params MessengerService.ChatMessageVariant[] variants)
     {
         // The step is registered and opened at once, with no companion messages before it.
-        var stepIndex = Core.Foundation.SingletonManaged<MessengerService>.I.AddMessageStep(chat, stepId, variants);
-        Core.Foundation.SingletonManaged<MessengerService>.I.OpenMessageStep(chat, stepIndex);
+        var stepIndex = MessengerService.I.AddMessageStep(chat, stepId, variants);
+        MessengerService.I.OpenMessageStep(chat, stepIndex);
         yield return WaitForMessageVariant(chat, onSelected);
     }
 
     private IEnumerator AskAfterCompanionMessages(MessengerService.Chat chat, string stepId,
         MessengerService.ChatMessageVariant[] variants, params string[] companionMessages)
     {
-        var stepIndex = Core.Foundation.SingletonManaged<MessengerService>.I.AddMessageStep(chat, stepId, variants);
+        var stepIndex = MessengerService.I.AddMessageStep(chat, stepId, variants);
         // Only the last companion message carries the step index, so the reply options open after
         // the whole batch is received.
         ReceiveCompanionMessages(chat, stepIndex, companionMessages);
@@ -305,14 +305,14 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
     private static bool TryFindChat(string nickname, out MessengerService.Chat chat)
     {
         // Chats with no To are skipped; if nicknames repeat, the first match wins.
-        chat = Core.Foundation.SingletonManaged<MessengerService>.I.ChatsList.FirstOrDefault(item => item.To != null && item.To.Nickname == nickname);
+        chat = MessengerService.I.ChatsList.FirstOrDefault(item => item.To != null && item.To.Nickname == nickname);
         return chat != null;
     }
 
     private static void SendCompanionMessagesNow(MessengerService.Chat chat, params string[] messages)
     {
         foreach (var message in messages)
-            Core.Foundation.SingletonManaged<MessengerService>.I.SendMessage(chat, chat.To, message);
+            MessengerService.I.SendMessage(chat, chat.To, message);
     }
 
     private static MessengerService.ChatMessageVariant Reply(string id, string message)
@@ -350,7 +350,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
             // -1 marks a message that opens no step; for one message, index 0 is the last and gets
             // nextStepIndex. An empty array sends nothing and the step is never opened.
             var stepIndex = i == messages.Length - 1 ? nextStepIndex : -1;
-            Core.Foundation.SingletonManaged<MessengerService>.I.ReceiveCompanionMessage(chat, messages[i], stepIndex);
+            MessengerService.I.ReceiveCompanionMessage(chat, messages[i], stepIndex);
         }
     }
 
@@ -382,11 +382,11 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
             selectedVariant = variant;
         }
 
-        Core.Foundation.SingletonManaged<MessengerService>.I.OnMessageVariantSent += OnVariantSent;
+        MessengerService.I.OnMessageVariantSent += OnVariantSent;
         yield return new WaitUntil(() => selectedVariant != null);
         // The handler is removed once a variant arrives; if the coroutine is stopped first, it
         // stays subscribed.
-        Core.Foundation.SingletonManaged<MessengerService>.I.OnMessageVariantSent -= OnVariantSent;
+        MessengerService.I.OnMessageVariantSent -= OnVariantSent;
 
         onSelected?.Invoke(selectedVariant);
     }
@@ -412,8 +412,8 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
             received = true;
         }
 
-        Core.Foundation.SingletonManaged<MessengerService>.I.OnMessageSent += OnMessageSent;
+        MessengerService.I.OnMessageSent += OnMessageSent;
         yield return new WaitUntil(() => received);
-        Core.Foundation.SingletonManaged<MessengerService>.I.OnMessageSent -= OnMessageSent;
+        MessengerService.I.OnMessageSent -= OnMessageSent;
     }
 }

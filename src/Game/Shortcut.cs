@@ -1,5 +1,4 @@
 using Core.Lifecycle;
-using Core.Foundation;
 using Game.Windows;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,7 +20,7 @@ namespace Game
 
         private void LinkClicked()
         {
-            SingletonManaged<WindowSystem>.I.OpenWindow(windowType);
+            WindowSystem.I.OpenWindow(windowType);
         }
     }
 

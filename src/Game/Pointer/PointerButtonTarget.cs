@@ -1,4 +1,3 @@
-using Core.Foundation;
 using Core.Lifecycle;
 using UnityEngine.EventSystems;
 
@@ -18,13 +17,13 @@ namespace Game.Pointer
         public void OnPointerEnter(PointerEventData eventData)
         {
             isHover = true;
-            SingletonManaged<PointerController>.I.SetState(PointerState.Hover);
+            PointerController.I.SetState(PointerState.Hover);
         }
 
         public void OnPointerExit(PointerEventData eventData)
         {
             isHover = false;
-            SingletonManaged<PointerController>.I.SetState(PointerState.Normal);
+            PointerController.I.SetState(PointerState.Normal);
         }
         
         public void OnPointerDown(PointerEventData eventData)
@@ -32,7 +31,7 @@ namespace Game.Pointer
             if (eventData.button != PointerEventData.InputButton.Left)
                 return;
 
-            SingletonManaged<PointerController>.I.PlayClick(isHover
+            PointerController.I.PlayClick(isHover
                 ? PointerState.Hover
                 : PointerState.Normal);
         }
@@ -47,7 +46,7 @@ namespace Game.Pointer
                 return;
 
             isHover = false;
-            SingletonManaged<PointerController>.I.SetState(PointerState.Normal);
+            PointerController.I.SetState(PointerState.Normal);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Core.Foundation;
 using Core.Helpers;
 using Core.Lifecycle;
 using Game.Windows;
@@ -37,7 +36,7 @@ namespace Game.Taskbar
 
         void ClickActive()
         {
-            SingletonManaged<WindowSystem>.I.MinimizeWindow(Window);
+            WindowSystem.I.MinimizeWindow(Window);
         }
         
         protected override void FixedTick()
@@ -55,9 +54,9 @@ namespace Game.Taskbar
         void ClickInactive()
         {
             if (Window.gameObject.activeInHierarchy)
-                SingletonManaged<WindowSystem>.I.SetFocusWindow(Window);
+                WindowSystem.I.SetFocusWindow(Window);
             else
-                SingletonManaged<WindowSystem>.I.RestoreWindow(Window);
+                WindowSystem.I.RestoreWindow(Window);
         }
 
         public void Setup(BaseWindow window)

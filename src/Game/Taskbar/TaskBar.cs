@@ -26,14 +26,14 @@ namespace Game.Taskbar
         /// </summary>
         void OnEnable()
         {
-            SingletonManaged<WindowSystem>.I.OnChangeWindow += ChangeWindow;
-            SingletonManaged<WindowSystem>.I.OnFocusWindowChanged += FocusWindowChanged;
+            WindowSystem.I.OnChangeWindow += ChangeWindow;
+            WindowSystem.I.OnFocusWindowChanged += FocusWindowChanged;
         }
 
         private void OnDisable()
         {
-            SingletonManaged<WindowSystem>.I.OnChangeWindow -= ChangeWindow;
-            SingletonManaged<WindowSystem>.I.OnFocusWindowChanged -= FocusWindowChanged;
+            WindowSystem.I.OnChangeWindow -= ChangeWindow;
+            WindowSystem.I.OnFocusWindowChanged -= FocusWindowChanged;
         }
 
         protected override void Ready()
@@ -66,9 +66,9 @@ namespace Game.Taskbar
 
             itemTasks.Clear();
         
-            var focusedWindow = SingletonManaged<WindowSystem>.I.FocusWindow;
+            var focusedWindow = WindowSystem.I.FocusWindow;
 
-            foreach (var window in SingletonManaged<WindowSystem>.I.Windows)
+            foreach (var window in WindowSystem.I.Windows)
             {
                 var itemTask = Instantiate(prefabItemTask, containerTasks);
                 itemTask.transform.SetAsLastSibling();
@@ -86,7 +86,7 @@ namespace Game.Taskbar
 
         void FocusWindowChanged()
         {
-            var focused = SingletonManaged<WindowSystem>.I.FocusWindow;
+            var focused = WindowSystem.I.FocusWindow;
 
             foreach (var itemTask in itemTasks)
             {

@@ -1,4 +1,3 @@
-using Core.Foundation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -172,7 +171,7 @@ namespace Game.Windows
 
         protected void ShowError(string message = null)
         {
-            SingletonManaged<AudioManager>.I.Play("Error");
+            AudioManager.I.Play("Error");
             if (errorText != null)
                 errorText.text = string.IsNullOrWhiteSpace(message) ? wrongAnswerMessage : message;
         }

@@ -1,4 +1,3 @@
-using Core.Foundation;
 using Core.Lifecycle;
 using UnityEngine;
 using UnityEngine.Events;
@@ -51,16 +50,16 @@ namespace Game.Windows
 
         protected override void Ready()
         {
-            SingletonManaged<YSiteService>.I.OnPostAdded += OnPostAdded;
-            SingletonManaged<YSiteService>.I.OnPostRemoved += OnPostRemoved;
+            YSiteService.I.OnPostAdded += OnPostAdded;
+            YSiteService.I.OnPostRemoved += OnPostRemoved;
         }
 
         private void OnDestroy()
         {
-            if (SingletonManaged<YSiteService>.I != null)
+            if (YSiteService.I != null)
             {
-                SingletonManaged<YSiteService>.I.OnPostAdded -= OnPostAdded;
-                SingletonManaged<YSiteService>.I.OnPostRemoved -= OnPostRemoved;
+                YSiteService.I.OnPostAdded -= OnPostAdded;
+                YSiteService.I.OnPostRemoved -= OnPostRemoved;
             }
         }
 
@@ -71,7 +70,7 @@ namespace Game.Windows
             if (!viewPosts.TryGetValue(post.idUnique, out var postGameObject))
                 return;
 
-            SingletonManaged<AudioManager>.I.Play("Delete");
+            AudioManager.I.Play("Delete");
             Object.Destroy(postGameObject);
             viewPosts.Remove(post.idUnique);
         }
@@ -83,7 +82,7 @@ namespace Game.Windows
 
         private void AddPosts()
         {
-            foreach (var post in SingletonManaged<YSiteService>.I.PostsList)
+            foreach (var post in YSiteService.I.PostsList)
             {
                 AddPost(post);
             }
@@ -140,7 +139,7 @@ namespace Game.Windows
 
         private void RemovePost(YSiteService.Post post)
         {
-            SingletonManaged<YSiteService>.I.RemovePost(post);
+            YSiteService.I.RemovePost(post);
             deletedPostsSinceCaptcha++;
         }
 
@@ -177,7 +176,7 @@ namespace Game.Windows
             if (context.Tab == null || !context.Tab.State.TryGetValue(CaptchaPostKey, out var postId))
                 return;
 
-            var post = SingletonManaged<YSiteService>.I.GetPost(postId);
+            var post = YSiteService.I.GetPost(postId);
             if (post == null)
             {
                 ClearCaptchaState();
@@ -198,8 +197,8 @@ namespace Game.Windows
 
             // The post may have been removed elsewhere while the captcha was open. The check stops
             // RemovePost from firing the event for a post that is already gone.
-            if (post != null && SingletonManaged<YSiteService>.I.GetPost(post.idUnique) != null)
-                SingletonManaged<YSiteService>.I.RemovePost(post);
+            if (post != null && YSiteService.I.GetPost(post.idUnique) != null)
+                YSiteService.I.RemovePost(post);
 
             // A solve resets both triggers. This path does not increment the counter, unlike
             // RemovePost.

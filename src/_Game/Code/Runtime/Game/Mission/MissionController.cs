@@ -88,7 +88,7 @@ namespace _Game.Code.Runtime.Game.Mission
             }
 
             mission.Active = true;
-            SingletonManaged<AudioManager>.I.Play("NewTask");
+            AudioManager.I.Play("NewTask");
             DrawMission(mission);
         }
 
@@ -127,7 +127,7 @@ namespace _Game.Code.Runtime.Game.Mission
             // The "Done" sound plays even when the mission is already full and the count does not
             // change.
             mission.Count = Mathf.Clamp(mission.Count + amount, 0, mission.Goal);
-            SingletonManaged<AudioManager>.I.Play("Done");
+            AudioManager.I.Play("Done");
 
             if (mission.Active)
                 DrawMission(mission);
