@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Game;
 using Game.Windows;
+using _Game.Code.Runtime.Game.Mission;
 
 /// <summary>
 /// Drives the whole story as coroutines started in Ready: the scripted chat sequence and, in
@@ -40,7 +41,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
     {
         // Unlike Ready, this does not null-check MissionController, so the controller must exist
         // when this coroutine first polls.
-        yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsSuspicionEnd);
+        yield return new WaitUntil(() => MissionController.I.IsSuspicionEnd);
 
         AudioManager.I.Play("End");
         // The 15 second wait lets the "End" sound play before input is locked and the ending
@@ -169,8 +170,8 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
 
         // Each mission is created and then awaited by the same id string; the ids here must match
         // what the controller and the removed items' MissionId use.
-        Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.CreateMission("Carrot");
-        yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsMissionCompleted("Carrot"));
+        MissionController.I.CreateMission("Carrot");
+        yield return new WaitUntil(() => MissionController.I.IsMissionCompleted("Carrot"));
         AudioManager.I.Play("CrossOut");
         messenger.ShowNotification("Макс");
         yield return AskAfterCompanionMessages(maxChat, "max_carrot_mission2",
@@ -201,7 +202,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
 
         // The cucumber mission runs while the joke dialogue continues; its completion is only
         // awaited after that dialogue ends.
-        Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.CreateMission("Cucumber");
+        MissionController.I.CreateMission("Cucumber");
 
         yield return new WaitForSeconds(3f);
         messenger.ShowNotification("Макс");
@@ -227,7 +228,7 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
                 Reply("max_cucumber_joke_smile", "=))")),
             "Ладно, я расскажу. Там сказали, что ты вонючка.");
 
-        yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsMissionCompleted("Cucumber"));
+        yield return new WaitUntil(() => MissionController.I.IsMissionCompleted("Cucumber"));
         AudioManager.I.Play("CrossOut");
         messenger.ShowNotification("Макс");
         yield return AskAfterCompanionMessages(maxChat, "max_cabbage_origin",
@@ -248,9 +249,9 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
             Replies(Reply("max_cabbage_idiotism", "Вот бы запретили идиотизм...")),
             "Это многослойная история, долго рассказывать. Но ты уже знаешь, что делать, — срочно удаляй посты!");
 
-        Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.CreateMission("Cabbage");
+        MissionController.I.CreateMission("Cabbage");
 
-        yield return new WaitUntil(() => Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.IsMissionCompleted("Cabbage"));
+        yield return new WaitUntil(() => MissionController.I.IsMissionCompleted("Cabbage"));
         AudioManager.I.Play("CrossOut");
         messenger.ShowNotification("Макс");
         yield return AskAfterCompanionMessages(maxChat, "max_final_news",
@@ -360,11 +361,11 @@ public class Scenario : Core.Lifecycle.ManagedBehaviour
     /// </summary>
     private static void HandleRemovedMissionTarget(string missionId)
     {
-        if (Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I == null)
+        if (MissionController.I == null)
             return;
 
-        if (!Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.TryAddMissionProgress(missionId))
-            Core.Foundation.SingletonManaged<_Game.Code.Runtime.Game.Mission.MissionController>.I.AddMistakePenalty();
+        if (!MissionController.I.TryAddMissionProgress(missionId))
+            MissionController.I.AddMistakePenalty();
     }
 
     private IEnumerator WaitForMessageVariant(MessengerService.Chat targetChat,
