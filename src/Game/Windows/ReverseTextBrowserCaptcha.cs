@@ -9,7 +9,7 @@ namespace Game.Windows
 	public sealed class ReverseTextBrowserCaptcha : BrowserCaptcha
 	{
 		[SerializeField]
-		private string[] words = new string[2] { "level", "browser" };
+		private string[] words = new string[] { "level", "browser" };
 
 		protected override int ChallengeCount
 		{
@@ -42,9 +42,9 @@ namespace Game.Windows
 			{
 				return string.Empty;
 			}
-			char[] array = value.ToCharArray();
-			Array.Reverse(array);
-			return new string(array);
+			char[] chars = value.ToCharArray();
+			Array.Reverse(chars);
+			return new string(chars);
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace Game.Windows
 		/// Correct answers are matched by text, not position, so the expected button swaps sides
 		/// and wording between steps.
 		/// </summary>
-		private readonly Step[] steps = new Step[6]
+		private readonly Step[] steps = new Step[]
 		{
 			new Step("Вы уверены, что хотите удалить эту фотографию?", "Да", "Нет", "Да"),
 			new Step("Вы действительно уверены?", "Да", "Нет", "Да"),

@@ -9,7 +9,7 @@ namespace Game.Windows
 	public sealed class TextBrowserCaptcha : BrowserCaptcha
 	{
 		[SerializeField]
-		private string[] words = new string[2] { "verify", "human" };
+		private string[] words = new string[] { "verify", "human" };
 
 		protected override int ChallengeCount
 		{
