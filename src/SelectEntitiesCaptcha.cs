@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-public sealed class SelectEntitiesCaptcha : global::Game.Windows.BrowserCaptcha
+public sealed class SelectEntitiesCaptcha : Game.Windows.BrowserCaptcha
 {
     private const string ItemPrefix = "Cell";
     private const string ItemTemplateName = "Template[Cell]";
